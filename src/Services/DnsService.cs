@@ -18,7 +18,7 @@ namespace SmartDNS.Services
             "SmartDNS", "dns_backup.json");
 
         // ─── Apply SmartDNS ──────────────────────────────────────────────────────
-        public static (bool ok, string msg) ApplySmartDns(
+        public static (bool success, string message) ApplySmartDns(
             string primaryV4, string secondaryV4,
             string primaryV6, string secondaryV6)
         {
@@ -50,7 +50,7 @@ namespace SmartDNS.Services
         }
 
         // ─── Restore ─────────────────────────────────────────────────────────────
-        public static (bool ok, string msg) RestoreDns()
+        public static (bool success, string message) RestoreDns()
         {
             if (!File.Exists(BackupPath))
                 return (false, "No backup found. DNS was not previously changed by SmartDNS.");
