@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Xunit;
 
@@ -19,12 +18,9 @@ public class ThemeTests
         XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
         foreach (var file in new[] { "DarkTheme.xaml", "LightTheme.xaml" })
         {
-            var keys = XDocument.Load(Path.Combine(SrcDir(), "Themes", file))
+            var keys = XDocument.Load(Path.Combine(Repo.Dir("src"), "Themes", file))
                 .Descendants().Select(e => (string?)e.Attribute(x + "Key")).ToHashSet();
             Assert.All(Keys, k => Assert.Contains(k, keys));
         }
     }
-
-    private static string SrcDir([CallerFilePath] string here = "")
-        => Path.Combine(Path.GetDirectoryName(here)!, "..", "src");
 }

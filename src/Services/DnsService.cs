@@ -164,11 +164,11 @@ namespace SmartDNS.Services
                 foreach (var line in lines)
                 {
                     var t = line.Trim();
-                    // Lines with a colon are split on every colon and the last piece taken, so a
-                    // full IPv6 address on a labelled line is cut down to its final group.
-                    if (t.Contains(':'))
+                    // A labelled line is split at its label's ": " and the address after it taken;
+                    // a continuation line holds the address alone.
+                    if (t.Contains(": "))
                     {
-                        var parts = t.Split(':');
+                        var parts = t.Split(": ");
                         if (parts.Length >= 2)
                         {
                             var ip = parts.Last().Trim();
