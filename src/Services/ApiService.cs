@@ -9,7 +9,10 @@ namespace SmartDNS.Services
 {
     public static class ApiService
     {
-        private const string BASE_URL     = "https://dns.jordansample.example";
+        // SMARTDNS_API_URL points the program at another server, such as the stand-in in stubs/;
+        // it is read on each call.
+        private static string BASE_URL   => Environment.GetEnvironmentVariable("SMARTDNS_API_URL")
+                                            ?? "https://dns.jordansample.example";
         private const string SERVER_LIST  = "/api/server-list.php";
         private const string VERSION_CHECK= "/api/app-version.php?platform=windows";
 
