@@ -3,16 +3,19 @@ using Xunit;
 
 namespace SmartDNS.Tests;
 
-public class DnsServiceTests
+public class DnsServiceTests : IDisposable
 {
+    private readonly string _tmp = Directory.CreateTempSubdirectory("smartdns-").FullName;
+
+    public void Dispose() => Directory.Delete(_tmp, recursive: true);
+
     // netsh is the stand-in in stubs/, keeping its lists in a fresh folder, and the backup goes to
     // a fresh XDG_CONFIG_HOME, which must exist or GetFolderPath gives an empty string.
     public DnsServiceTests()
     {
-        var tmp    = Directory.CreateTempSubdirectory("smartdns-").FullName;
-        var config = Directory.CreateDirectory(Path.Combine(tmp, "config")).FullName;
+        var config = Directory.CreateDirectory(Path.Combine(_tmp, "config")).FullName;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-        Environment.SetEnvironmentVariable("NETSH_STUB_DIR",  Path.Combine(tmp, "netsh"));
+        Environment.SetEnvironmentVariable("NETSH_STUB_DIR",  Path.Combine(_tmp, "netsh"));
         var path = Environment.GetEnvironmentVariable("PATH") ?? "";
         if (!path.StartsWith(Repo.Dir("stubs")))
             Environment.SetEnvironmentVariable("PATH", Repo.Dir("stubs") + ":" + path);
