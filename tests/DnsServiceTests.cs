@@ -30,6 +30,8 @@ public class DnsServiceTests : IDisposable
         var adapter = DnsService.GetAdapters().First();
         Assert.True(adapter.HasSmartDns);
         Assert.Equal(new[] { "2001:db8::10", "2001:db8::11" }, adapter.CurrentIPv6Dns);
+        // A second apply before the restore must not save SmartDNS's servers as the old DNS.
+        Assert.True(DnsService.ApplySmartDns("203.0.113.11", "203.0.113.10", "2001:db8::11", "2001:db8::10").success);
 
         var restored = DnsService.RestoreDns();
         Assert.True(restored.success, restored.message);
@@ -39,6 +41,17 @@ public class DnsServiceTests : IDisposable
         var again = DnsService.RestoreDns();
         Assert.False(again.success);
         Assert.StartsWith("No backup found", again.message);
+    }
+
+    [Fact]
+    public void Restore_KeepsTheBackupWhenNetshFailsForAnAdapter()
+    {
+        // An adapter removed since the backup was saved is one that netsh can't find.
+        var backup = Directory.CreateDirectory(Path.Combine(_tmp, "config", "SmartDNS")).FullName;
+        File.WriteAllText(Path.Combine(backup, "dns_backup.json"),
+            """{"Adapters":[{"InterfaceName":"gone0","IPv4Dns":["192.0.2.1"]}]}""");
+        Assert.False(DnsService.RestoreDns().success);
+        Assert.True(DnsService.HasBackup());
     }
 
     [Fact]

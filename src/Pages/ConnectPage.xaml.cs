@@ -27,18 +27,24 @@ namespace SmartDNS.Pages
             {
                 _initialized = true;
 
-                // Use shared WebView2 environment
-                var env = await App.GetWebViewEnvironmentAsync();
-                // With no shared environment, WebView2 falls back to its default environment
-                // instead of failing.
-                if (env != null)
-                    await WebView.EnsureCoreWebView2Async(env);
-                else
-                    await WebView.EnsureCoreWebView2Async();
+                try
+                {
+                    // Use shared WebView2 environment
+                    var env = await App.GetWebViewEnvironmentAsync();
+                    // With no shared environment, WebView2 falls back to its default environment
+                    // instead of failing.
+                    if (env != null)
+                        await WebView.EnsureCoreWebView2Async(env);
+                    else
+                        await WebView.EnsureCoreWebView2Async();
 
-                // Source is set only after the core is ready, so the first navigation goes through
-                // the chosen environment.
-                WebView.Source = new Uri("https://links.sollafen.com");
+                    // Source is set only after the core is ready, so the first navigation goes
+                    // through the chosen environment.
+                    WebView.Source = new Uri("https://links.sollafen.com");
+                }
+                // A failed setup (e.g. no WebView2 runtime) must not escape async void and end the
+                // app; the flag is cleared so the next visit tries again.
+                catch { _initialized = false; }
             }
         }
 

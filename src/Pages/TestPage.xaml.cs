@@ -17,29 +17,34 @@ public partial class TestPage : System.Windows.Controls.UserControl
     }
 
     /// <summary>
-    /// async void, so exceptions from WebView2 setup are not observed by the caller. The flag is
-    /// set before the awaits so that a second call during setup returns at once.
+    /// async void, so exceptions from WebView2 setup are caught here; a failed setup clears the
+    /// flag so the next visit tries again. The flag is set before the awaits so that a second
+    /// call during setup returns at once.
     /// </summary>
     public async void OnNavigatedTo()
     {
         if (_initialized) return;
         _initialized = true;
 
-        var env = await App.GetWebViewEnvironmentAsync();
-        // A null environment lets WebView2 create its default environment.
-        if (env is not null)
-            await WebView.EnsureCoreWebView2Async(env);
-        else
-            await WebView.EnsureCoreWebView2Async(null);
+        try
+        {
+            var env = await App.GetWebViewEnvironmentAsync();
+            // A null environment lets WebView2 create its default environment.
+            if (env is not null)
+                await WebView.EnsureCoreWebView2Async(env);
+            else
+                await WebView.EnsureCoreWebView2Async(null);
 
-        WebView.Source = new Uri("https://dns.example/test");
+            WebView.Source = new Uri("https://dns.example/test");
+        }
+        catch { _initialized = false; }
     }
 
     private void Reload_Click(object sender, RoutedEventArgs e)
     {
-        // Reload is skipped until initialization has started, because CoreWebView2 does not exist
-        // yet.
-        if (_initialized) WebView.Reload();
+        // Reload is skipped until initialization has finished, because CoreWebView2 does not
+        // exist before that.
+        if (WebView.CoreWebView2 is not null) WebView.Reload();
     }
 
     private void OpenBrowser_Click(object sender, RoutedEventArgs e)

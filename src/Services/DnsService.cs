@@ -27,8 +27,9 @@ namespace SmartDNS.Services
                 return (false, "No active network adapters found.");
 
             // The backup is written before any adapter changes, so a restore can still run if
-            // applying fails partway; a second apply overwrites it with the DNS already set.
-            BackupCurrentDns(adapters);
+            // applying fails partway; one already on file is kept, as a second apply would save
+            // SmartDNS's own servers over the old DNS.
+            if (!HasBackup()) BackupCurrentDns(adapters);
 
             var errors = new List<string>();
             foreach (var a in adapters)
@@ -85,9 +86,9 @@ namespace SmartDNS.Services
                     }
                 }
 
-                // The backup is deleted even when some adapters reported errors, so a failed
-                // restore cannot be retried from it.
-                File.Delete(BackupPath);
+                // The backup is deleted only when every adapter was restored, so a failed restore
+                // can be retried from it.
+                if (errors.Count == 0) File.Delete(BackupPath);
                 return errors.Count == 0
                     ? (true, $"Original DNS restored for {backup.Adapters.Count} adapter(s).")
                     : (false, string.Join("\n", errors));
