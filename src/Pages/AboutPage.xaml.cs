@@ -10,8 +10,8 @@ namespace SmartDNS.Pages
         public AboutPage()
         {
             InitializeComponent();
-            VersionText.Text    = "Version 0.1.014";
-            BuildText.Text      = "Build 0.1.014 · private/alderel_FBL_DNS(velbeno)";
+            VersionText.Text    = "Version " + App.BUILD_NUMBER;
+            BuildText.Text      = $"Build {App.BUILD_NUMBER} · private/alderel_FBL_DNS(velbeno)";
             CopyrightText.Text  = "Copyright © 2026 Sollafen. All rights reserved.";
         }
 
