@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using SmartDNS.Dialogs;
 using SmartDNS.Pages;
 using SmartDNS.Services;
-using DrawingBitmap  = System.Drawing.Bitmap;
 using DrawingIcon    = System.Drawing.Icon;
 using FormsNotify    = System.Windows.Forms.NotifyIcon;
 using FormsContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
